@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Office.Interop.Excel;
+using PrilaLia.Utils;
+using System.Configuration;
+using System.IO;
+using System.Data;
+using _Excel = Microsoft.Office.Interop.Excel;
+using Calnerio.Utils;
+
+namespace PrilaLia
+{
+    /// <summary>
+    /// Matches each input row to a receipt PDF, copies it into the output tree, and records the
+    /// outcome in three added columns before exporting the table.
+    /// </summary>
+    class Automation
+    {
+        /// <summary>
+        /// The search and output roots are joined to folder names with no separator, so each
+        /// configured path must end with a backslash.
+        /// </summary>
+        string searchPath1 = ConfigurationManager.AppSettings["FirstSearchPath"];
+        string searchPath2 = ConfigurationManager.AppSettings["SecondSearchPath"];
+        string outputFilePath = ConfigurationManager.AppSettings["OutputFilePath"];
+        string outputFile = ConfigurationManager.AppSettings["OutputFilename"];
+        public string Start(System.Data.DataTable dt)
+        {
+            DataColumn column = new DataColumn("Status");
+            DataColumn column1 = new DataColumn("Path");
+            DataColumn column2 = new DataColumn("SourcePath");
+            // Added in this order, the new columns follow the input's own columns as Path, Status,
+            // SourcePath.
+            dt.Columns.Add(column1);
+            dt.Columns.Add(column);
+            dt.Columns.Add(column2);
+            // Without a DATA1 column nothing is looked up or exported, though the three columns
+            // have already been added to the table.
+            DataColumn get_date = dt.Columns["DATA1"];
+            IEnumerable<FileInfo> directory = null;
+            Dictionary<int, List<FileInfo>> directoryDictionary = null;
+            bool Flag = false;
+            // The second archive is scanned once here and reused for every row, not walked again
+            // per record.
+            directoryDictionary = BuildDictionary(this.searchPath2);
+
+            if (get_date != null)
+            {
+                foreach (DataRow row in dt.Rows)
+                {
+                    int index = dt.Rows.IndexOf(row);
+                    Flag = false;
+                    // The first row holds the captions, so it gets labels instead of a lookup.
+                    if (index == 0)
+                    {
+                        row[column] = "Operation Status";
+                        row[column2] = "Path of Source";
+                        row[column1] = "Path of Destination";
+                        //Setting operation status at header
+                    }
+                    else
+                    {
+                        // Three candidate folders under the first root are tried in this order;
+                        // the first existing file is copied and continue skips the rest.
+                        string line = this.LookUpFilePath(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        string pinpoint = this.LookUpFilePath1(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        string inClienti = this.LookUpFilePath2(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        // An empty path means the date or code was empty, and File.Exists is not
+                        // reached.
+                        if (!(line == "") && File.Exists(line))
+                        {
+                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            if (!(destinationPath == ""))
+                            {
+                                FileUtils.CopyRenamed(line, destinationPath);
+                                row[column] = "ok";
+                                Flag = true;
+                                row[column1] = destinationPath;
+                                row[column2] = line;
+                                continue;
+                            }
+                        }
+
+                        if (!(pinpoint == "") && File.Exists(pinpoint))
+                        {
+                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            if (!(destinationPath == ""))
+                            {
+                                FileUtils.CopyRenamed(pinpoint, destinationPath);
+                                row[column] = "ok";
+                                Flag = true;
+                                row[column1] = destinationPath;
+                                row[column2] = pinpoint;
+                                continue;
+                            }
+                        }
+
+                        if (!(inClienti == "") && File.Exists(inClienti))
+                        {
+                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            if (!(destinationPath == ""))
+                            {
+                                FileUtils.CopyRenamed(inClienti, destinationPath);
+                                row[column] = "ok";
+                                Flag = true;
+                                row[column1] = destinationPath;
+                                row[column2] = inClienti;
+                                continue;
+                            }
+                        }
+                        else
+                            if (directoryDictionary != null)
+                        {
+                            int codVel = FileUtils.ParseCodVel(row["COD_VEL"].ToString());
+                            if (directoryDictionary.ContainsKey(codVel))
+                            {
+                                FileInfo debt = null;
+                                try
+                                {
+                                    List<FileInfo> info = directoryDictionary[codVel];
+                                    // There is no break, so every matching file is copied and the
+                                    // row keeps the paths of the last one.
+                                    foreach (FileInfo item in info)
+                                    {
+                                        debt = item;
+
+                                        if (CheckDebt(item, row["COD_VEL"].ToString(), row["DATA1"].ToString()))
+                                        {
+                                            string destinationPath = BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                                            if (!(destinationPath == ""))
+                                            {
+                                                FileUtils.CopyRenamed(item.Directory.FullName + "\\" + item.Name, destinationPath);
+                                                row[column] = "ok";
+                                                Flag = true;
+                                                row[column1] = destinationPath;
+                                                row[column2] = item.Directory.FullName + "\\" + item.Name;
+                                            }
+                                        }
+
+
+                                    }
+                                }
+                                catch (PathTooLongException e)
+                                {
+
+                                    Logger.Log(e.Message + " " + debt.Directory.Name, LogType.File);
+                                }
+                                finally
+                                {
+                                }
+                            }
+                        }
+
+
+                        // Flag stays false when no route made a copy.
+                        if (!Flag)
+                        {
+                            row[column] = "not Ok";
+                            // The status and destination columns get the failure text; the source
+                            // column is left empty.
+                            row[column1] = "File non trovato";
+                        }
+                    }
+                }
+                // Start returns whatever the export returns; callers treat only "OK" as success.
+                return ExcelUtils.FastExport(this.outputFilePath, dt, this.outputFile);
+            }
+            else
+            {
+                // Callers compare against "OK", so this counts as failure.
+                return "notok";
+            }
+        }
+        /// <summary>
+        /// Builds root\yyyy\MONTH yyyy\dd.MM.yyyy \code.pdf. For 5 March 2021, code 123 and root R\
+        /// this gives R\2021\&lt;month&gt; 2021\05.03.2021 \123.pdf, with a space ending the day
+        /// folder. Returns empty when the date or code is empty.
+        /// </summary>
+        public string LookUpFilePath(string extractedDate, string codClient, string rootDir)
+        {
+            string FName = "";
+            DateTime specificDate = DateTime.MinValue;
+            if (extractedDate != "" && codClient != "")
+            {
+                // The date is parsed with the current culture; an unparsable date throws and stops
+                // the whole run.
+                specificDate = DateTime.Parse(extractedDate);
+
+                // Taking the English month name first makes the input to the Italian conversion
+                // independent of the machine culture.
+                System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                month_name = FileUtils.enCultureToItalian(month_name);
+                string day = specificDate.Day.ToString();
+                string year = specificDate.Year.ToString();
+                string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
+                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + codClient + ".pdf";
+            }
+            return FName;
+        }
+        /// <summary>
+        /// Same layout with underscores, so the day folder for 5 March 2021 is "05_03_2021 ".
+        /// </summary>
+        public string LookUpFilePath1(string extractedDate, string codClient, string rootDir)
+        {
+            string FName = "";
+            DateTime specificDate = DateTime.MinValue;
+            if (extractedDate != "" && codClient != "")
+            {
+                specificDate = DateTime.Parse(extractedDate);
+
+                System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                month_name = FileUtils.enCultureToItalian(month_name);
+                string day = specificDate.Day.ToString();
+                string year = specificDate.Year.ToString();
+                string formattedDate = specificDate.ToString("dd'_'MM'_'yyyy ");
+                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + codClient + ".pdf";
+            }
+            return FName;
+        }
+        /// <summary>
+        /// Same layout with "ENI " before the day folder, as in "ENI 05.03.2021 ".
+        /// </summary>
+        public string LookUpFilePath2(string extractedDate, string codClient, string rootDir)
+        {
+            string FName = "";
+            DateTime specificDate = DateTime.MinValue;
+            if (extractedDate != "" && codClient != "")
+            {
+                specificDate = DateTime.Parse(extractedDate);
+
+                System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                month_name = FileUtils.enCultureToItalian(month_name);
+                string day = specificDate.Day.ToString();
+                string year = specificDate.Year.ToString();
+                string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
+                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\ENI " + formattedDate + "\\" + codClient + ".pdf";
+            }
+            return FName;
+        }
+        public string GetLookUpFilePath(string extractedDate, string codClient, string rootDir)
+        {
+            string FName = "";
+            string[] FPath = null;
+            DateTime specificDate = DateTime.MinValue;
+
+            if (extractedDate != "" && codClient != "")
+            {
+                specificDate = DateTime.Parse(extractedDate);
+                // Here the month name comes from the current culture, without the Italian
+                // conversion the other lookups use.
+                string month_name = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                string day = specificDate.Day.ToString();
+                string year = specificDate.Year.ToString();
+                string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
+                int nFiles = Directory.GetFiles(rootDir, "*", System.IO.SearchOption.AllDirectories).Length;
+
+                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + codClient + ".pdf";
+            }
+
+            return FName;
+        }
+        /// <summary>
+        /// Builds root\yyyy\MONTH yyyy\dd.MM.yyyy\cod_vel\contratto.pdf with no trailing space in
+        /// the day folder. For 5 March 2021, code 123 and contract C9 this gives
+        /// O\2021\&lt;month&gt; 2021\05.03.2021\123\C9.pdf. Returns empty when the date or contract
+        /// is empty; an empty code is not checked.
+        /// </summary>
+        public string BuildDestionationPath(string destinationPathRoot, string extractedDate, string contratto, string cod_vel)
+        {
+            string gen_path = "";
+            if (extractedDate != "" && contratto != "")
+            {
+                DateTime date = DateTime.Parse(extractedDate);
+                System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
+                string month_name = en.DateTimeFormat.GetMonthName(date.Month).ToUpper();
+                month_name = FileUtils.enCultureToItalian(month_name);
+                string day = date.Day.ToString();
+                string year = date.Year.ToString();
+                string formattedDate = date.ToString("dd'.'MM'.'yyyy");
+                gen_path = gen_path + destinationPathRoot + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + cod_vel + "\\" + contratto + ".pdf";
+            }
+            return gen_path;
+        }
+        /// <summary>
+        /// Indexes the files under the given root into lists keyed by the int that Start looks up
+        /// with ParseCodVel.
+        /// </summary>
+        public Dictionary<int, List<FileInfo>> BuildDictionary(string searchPathh)
+        {
+            string searchPath2 = searchPathh;
+            Dictionary<int, List<FileInfo>> directoryDictionary = new Dictionary<int, List<FileInfo>>();
+
+            directoryDictionary = FileUtils.GetFilesDictionary(FileUtils.BuildFileList(new DirectoryInfo(searchPath2)));
+            return directoryDictionary;
+        }
+        /// <summary>
+        /// A file matches when its folder parses to the row's code and that folder's parent is
+        /// named with the row's date as dd.MM.yyyy. The parsed int is compared as text, so a row
+        /// code with leading zeros, such as "0123", never matches a folder parsed to 123.
+        /// </summary>
+        private bool CheckDebt(FileInfo debt, string cod_vel, string data)
+        {
+
+            if (FileUtils.ParseCodVel(debt.Directory.Name).ToString() == cod_vel)
+                if (debt.Directory.Parent.Name.ToString() == FolderDateFormat(data))
+                    return true;
+
+
+            return false;
+        }
+        /// <summary>
+        /// Returns dd.MM.yyyy, for example "05.03.2021", or empty for empty input.
+        /// </summary>
+        private string FolderDateFormat(string input_file_date)
+        {
+            DateTime specificDate = DateTime.MinValue;
+            if (input_file_date != "")
+            {
+                specificDate = DateTime.Parse(input_file_date);
+                string month_name = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                string day = specificDate.Day.ToString();
+                string year = specificDate.Year.ToString();
+                string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy");
+
+                return formattedDate;
+            }
+
+            return "";
+        }
+    }
+}
