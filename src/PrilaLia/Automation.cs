@@ -18,7 +18,7 @@ namespace PrilaLia
     {
         /// <summary>
         /// The search and output roots are joined to folder names with no separator, so each
-        /// configured path must end with a backslash.
+        /// configured path must end with a separator.
         /// </summary>
         string searchPath1 = ConfigurationManager.AppSettings["FirstSearchPath"];
         string searchPath2 = ConfigurationManager.AppSettings["SecondSearchPath"];
@@ -129,11 +129,11 @@ namespace PrilaLia
                                             string destinationPath = BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
                                             if (!(destinationPath == ""))
                                             {
-                                                FileUtils.CopyRenamed(item.Directory.FullName + "\\" + item.Name, destinationPath);
+                                                FileUtils.CopyRenamed(item.Directory.FullName + Path.DirectorySeparatorChar + item.Name, destinationPath);
                                                 row[column] = "ok";
                                                 Flag = true;
                                                 row[column1] = destinationPath;
-                                                row[column2] = item.Directory.FullName + "\\" + item.Name;
+                                                row[column2] = item.Directory.FullName + Path.DirectorySeparatorChar + item.Name;
                                             }
                                         }
 
@@ -194,7 +194,7 @@ namespace PrilaLia
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
-                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + codClient + ".pdf";
+                FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
             }
             return FName;
         }
@@ -215,7 +215,7 @@ namespace PrilaLia
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'_'MM'_'yyyy ");
-                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + codClient + ".pdf";
+                FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
             }
             return FName;
         }
@@ -236,7 +236,7 @@ namespace PrilaLia
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
-                FName = FName + rootDir + year + "\\" + month_name + " " + year + "\\ENI " + formattedDate + "\\" + codClient + ".pdf";
+                FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + "ENI " + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
             }
             return FName;
         }
@@ -280,7 +280,7 @@ namespace PrilaLia
                 string day = date.Day.ToString();
                 string year = date.Year.ToString();
                 string formattedDate = date.ToString("dd'.'MM'.'yyyy");
-                gen_path = gen_path + destinationPathRoot + year + "\\" + month_name + " " + year + "\\" + formattedDate + "\\" + cod_vel + "\\" + contratto + ".pdf";
+                gen_path = gen_path + destinationPathRoot + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + cod_vel + Path.DirectorySeparatorChar + contratto + ".pdf";
             }
             return gen_path;
         }

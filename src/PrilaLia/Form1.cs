@@ -311,7 +311,7 @@ namespace PrilaLia
             notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting begin", ToolTipIcon.None);
             // Mail is sent only when Start returns exactly "OK"; any other result is only logged.
             // The attachment path joins OutputFilePath and OutputFileName directly, so the former
-            // must end with a backslash.
+            // must end with a separator.
             Automation automation = new Automation();
 
             //Do lazy fast export

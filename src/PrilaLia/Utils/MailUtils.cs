@@ -42,7 +42,7 @@ namespace PrilaLia.Utils
                     // it before anything is sent.
                     smtp.Port = int.Parse(ConfigurationManager.AppSettings["Port"]);
                     smtp.Host = ConfigurationManager.AppSettings["SMTP_Server"];
-                    if (ConfigurationManager.AppSettings["SMTP_Server"] == "Y")
+                    if (ConfigurationManager.AppSettings["SSL"] == "Y")
                         smtp.EnableSsl = true;
                     else
                         smtp.EnableSsl = false;
