@@ -131,15 +131,25 @@ namespace PrilaLia.Tests
         }
 
         [Fact]
-        public void AMailThatCannotBeSentIsLoggedAndTheRunStillEnds()
+        public void AMailThatCannotBeSentOverSSLIsLoggedAndTheRunStillEnds()
         {
             WriteArchivesAndInput();
+            using (MailServer server = new MailServer())
             using (Form1 form = new Form1())
             {
-                RunManuale(form);
+                Save(OpenConfigurazione(form), "SSL", "Y");
+                try
+                {
+                    RunManuale(form);
+                }
+                finally
+                {
+                    Save(OpenConfigurazione(form), "SSL", "N");
+                }
 
                 Assert.True(File.Exists("output/output.xls"));
                 Assert.Contains(" 0 ", Log);
+                Assert.Equal(0, server.Count);
             }
         }
     }
