@@ -105,7 +105,7 @@ namespace PrilaLia
         {
             foreach (DataGridViewRow row in dataGridView1.Rows)
             {
-                config.AppSettings.Settings[(string)row.Cells[0].Value].Value = (string)row.Cells[1].Value ?? "";
+                config.AppSettings.Settings[(string)row.Cells[0].Value].Value = Convert.ToString(row.Cells[1].Value);
             }
             config.Save(ConfigurationSaveMode.Modified);
             // Drops the cached section, so ConfigurationManager.AppSettings reads the saved file.
