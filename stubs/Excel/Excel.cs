@@ -184,13 +184,13 @@ namespace Microsoft.Office.Interop.Excel
             set { ((Range)this[RowIndex, ColumnIndex]).Value2 = value; }
         }
 
+        /// <summary>Each cell takes the workbook's style with that format, made only the first time.</summary>
         public object NumberFormat
         {
             set
             {
-                ICellStyle style = sheet.Workbook.CreateCellStyle();
-                style.DataFormat = sheet.Workbook.CreateDataFormat().GetFormat((string)value);
-                ForEachCell((cell, i, j) => cell.CellStyle = style);
+                short format = sheet.Workbook.CreateDataFormat().GetFormat((string)value);
+                ForEachCell((cell, i, j) => CellUtil.SetCellStyleProperty(cell, sheet.Workbook, CellUtil.DATA_FORMAT, format));
             }
         }
 
