@@ -14,13 +14,18 @@ namespace PrilaLia.Tests
     {
         private static readonly double Day = new DateTime(2026, 3, 5).ToOADate();
 
-        /// <summary>A receipt for each route (codes 101 to 104) and an input row for each, and one for 105, which no archive holds.</summary>
+        /// <summary>The receipts of codes 101 to 104, one for each route.</summary>
+        private static readonly string[] Receipts = {
+            "archive1/2026/marzo 2026/05.03.2026 /101.pdf",
+            "archive1/2026/marzo 2026/05_03_2026 /102.pdf",
+            "archive1/2026/marzo 2026/ENI 05.03.2026 /103.pdf",
+            "archive2/pagamenti/05.03.2026/ROSSI 104/ricevuta.pdf" };
+
+        /// <summary>The receipts, an input row for each, and one for 105, which no archive holds.</summary>
         private static void WriteArchivesAndInput(string dateColumn = "DATA1")
         {
-            CreateFile("archive1/2026/marzo 2026/05.03.2026 /101.pdf", "101");
-            CreateFile("archive1/2026/marzo 2026/05_03_2026 /102.pdf", "102");
-            CreateFile("archive1/2026/marzo 2026/ENI 05.03.2026 /103.pdf", "103");
-            CreateFile("archive2/pagamenti/05.03.2026/ROSSI 104/ricevuta.pdf", "104");
+            for (int code = 101; code <= 104; code++)
+                CreateFile(Receipts[code - 101], code.ToString());
             WriteWorkbook("input/input.xls", new object[] { "CONTRATTO", "COD_VEL", "CLIENTE", "IMPORTO", dateColumn },
                 new object[] { "C101", 101.0, "Rossi", 10.0, Day },
                 new object[] { "C102", 102.0, "Bianchi", 20.0, Day },
@@ -51,11 +56,8 @@ namespace PrilaLia.Tests
                 RunManuale(form);
                 PumpUntil(() => server.Count == 1);
 
-                string[] sources = {
-                    "archive1/2026/marzo 2026/05.03.2026 /101.pdf",
-                    "archive1/2026/marzo 2026/05_03_2026 /102.pdf",
-                    "archive1/2026/marzo 2026/ENI 05.03.2026 /103.pdf",
-                    Path.GetFullPath("archive2/pagamenti/05.03.2026/ROSSI 104/ricevuta.pdf") };
+                // The second archive's route records the file's full path.
+                string[] sources = { Receipts[0], Receipts[1], Receipts[2], Path.GetFullPath(Receipts[3]) };
                 string[][] output = ReadWorkbook("output/output.xls");
                 Assert.Equal(new[] { "Path of Destination", "Operation Status", "Path of Source" }, output[0].Skip(5));
                 for (int code = 101; code <= 104; code++)
