@@ -189,7 +189,7 @@ namespace PrilaLia
                 // Taking the English month name first makes the input to the Italian conversion
                 // independent of the machine culture.
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
-                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
@@ -210,7 +210,7 @@ namespace PrilaLia
                 specificDate = DateTime.Parse(extractedDate);
 
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
-                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
@@ -231,7 +231,7 @@ namespace PrilaLia
                 specificDate = DateTime.Parse(extractedDate);
 
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
-                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
+                string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
                 string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
@@ -275,7 +275,7 @@ namespace PrilaLia
             {
                 DateTime date = DateTime.Parse(extractedDate);
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
-                string month_name = en.DateTimeFormat.GetMonthName(date.Month).ToUpper();
+                string month_name = en.DateTimeFormat.GetMonthName(date.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
                 string day = date.Day.ToString();
                 string year = date.Year.ToString();
@@ -298,13 +298,13 @@ namespace PrilaLia
         }
         /// <summary>
         /// A file matches when its folder parses to the row's code and that folder's parent is
-        /// named with the row's date as dd.MM.yyyy. The parsed int is compared as text, so a row
-        /// code with leading zeros, such as "0123", never matches a folder parsed to 123.
+        /// named with the row's date as dd.MM.yyyy. The parsed int is compared as text with the row
+        /// code's leading zeros dropped, so a row code "0123" matches a folder parsed to 123.
         /// </summary>
         private bool CheckDebt(FileInfo debt, string cod_vel, string data)
         {
 
-            if (FileUtils.ParseCodVel(debt.Directory.Name).ToString() == cod_vel)
+            if (FileUtils.ParseCodVel(debt.Directory.Name).ToString() == cod_vel.TrimStart('0'))
                 if (debt.Directory.Parent.Name.ToString() == FolderDateFormat(data))
                     return true;
 

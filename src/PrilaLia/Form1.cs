@@ -215,17 +215,27 @@ namespace PrilaLia
                 //IF time has been reached and timer is in START state
                 started = true;
                 // This runs on the UI thread, so the tray menu does not respond until the export
-                // and mail finish.
-                WrappedAutomation();
-                started = false;
+                // and mail finish. A run that throws still clears the flag for later ticks.
+                try
+                {
+                    WrappedAutomation();
+                }
+                finally
+                {
+                    started = false;
+                }
             }
         }
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            this.pianificataToolStripMenuItem.Enabled = false;
-            notifyIcon1.Visible = true;
-            notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting begin", ToolTipIcon.None);
+            // The menu and tray icon belong to the UI thread, so the worker hands these to it.
+            this.Invoke((MethodInvoker)delegate
+            {
+                this.pianificataToolStripMenuItem.Enabled = false;
+                notifyIcon1.Visible = true;
+                notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting begin", ToolTipIcon.None);
+            });
 
             Debug.WriteLine(DateTime.Now.TimeOfDay);
             WrappedAutomation();            
@@ -240,7 +250,9 @@ namespace PrilaLia
                 this.pianificataToolStripMenuItem.Enabled = true;
                 this.manualeToolStripMenuItem.Enabled = true;
             }
-            notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting done", ToolTipIcon.None);
+            if (e.Error != null)
+                Logger.Log(e.Error.Message, LogType.Error);
+            notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", e.Error == null ? "Exporting done" : "Exporting failed", ToolTipIcon.None);
         }
 
         private void pianificataToolStripMenuItem_Click_1(object sender, EventArgs e)
@@ -307,8 +319,11 @@ namespace PrilaLia
             string fInRoute = ConfigurationManager.AppSettings["InputFilePath"];
             string inExc = ConfigurationManager.AppSettings["InputFileName"];
 
-            notifyIcon1.Visible = true;
-            notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting begin", ToolTipIcon.None);
+            this.Invoke((MethodInvoker)delegate
+            {
+                notifyIcon1.Visible = true;
+                notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", "Exporting begin", ToolTipIcon.None);
+            });
             // Mail is sent only when Start returns exactly "OK"; any other result is only logged.
             // The attachment path joins OutputFilePath and OutputFileName directly, so the former
             // must end with a separator.

@@ -21,22 +21,26 @@ namespace PrilaLia.Tests
             "archive1/2026/marzo 2026/ENI 05.03.2026 /103.pdf",
             "archive2/pagamenti/05.03.2026/ROSSI 104/ricevuta.pdf" };
 
-        /// <summary>The receipts, an input row for each, and one for 105, which no archive holds.</summary>
-        private static void WriteArchivesAndInput(string dateColumn = "DATA1")
+        /// <summary>
+        /// The receipts, an input row for each, and one for 105, which no archive holds. Row 104's
+        /// code is text with a leading zero.
+        /// </summary>
+        private static void WriteArchivesAndInput(string dateColumn = "DATA1", object date = null)
         {
+            date = date ?? Day;
             for (int code = 101; code <= 104; code++)
                 CreateFile(Receipts[code - 101], code.ToString());
             WriteWorkbook("input/input.xls", new object[] { "CONTRATTO", "COD_VEL", "CLIENTE", "IMPORTO", dateColumn },
-                new object[] { "C101", 101.0, "Rossi", 10.0, Day },
-                new object[] { "C102", 102.0, "Bianchi", 20.0, Day },
-                new object[] { "C103", 103.0, "Verdi", 30.0, Day },
-                new object[] { "C104", 104.0, "Neri", 40.0, Day },
-                new object[] { "C105", 105.0, "Gialli", 50.0, Day });
+                new object[] { "C101", 101.0, "Rossi", 10.0, date },
+                new object[] { "C102", 102.0, "Bianchi", 20.0, date },
+                new object[] { "C103", 103.0, "Verdi", 30.0, date },
+                new object[] { "C104", "0104", "Neri", 40.0, date },
+                new object[] { "C105", 105.0, "Gialli", 50.0, date });
         }
 
         private static string Destination(int code)
         {
-            return "output/2026/marzo 2026/05.03.2026/" + code + "/C" + code + ".pdf";
+            return "output/2026/marzo 2026/05.03.2026/" + (code == 104 ? "0104" : code.ToString()) + "/C" + code + ".pdf";
         }
 
         private void RunManuale(Form1 form)
@@ -51,7 +55,7 @@ namespace PrilaLia.Tests
         {
             WriteArchivesAndInput();
             using (MailServer server = new MailServer())
-            using (Form1 form = new Form1())
+            using (Form1 form = StartProgram())
             {
                 RunManuale(form);
                 PumpUntil(() => server.Count == 1);
@@ -77,9 +81,9 @@ namespace PrilaLia.Tests
         [Fact]
         public void PianificataRunsTheSameChainOnATickAtTheSetTimeUntilStopped()
         {
-            WriteArchivesAndInput();
+            WriteArchivesAndInput(date: "no date");
             using (MailServer server = new MailServer())
-            using (Form1 form = new Form1())
+            using (Form1 form = StartProgram())
             {
                 ToolStripMenuItem manuale = MenuItem(form, "Start", "Manuale");
                 ToolStripMenuItem pianificata = MenuItem(form, "Start", "Pianificata Start");
@@ -93,7 +97,11 @@ namespace PrilaLia.Tests
                 Assert.True(timer.Enabled);
                 Assert.Equal("Pianificata Stop", pianificata.Text);
 
-                typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(timer, new object[] { EventArgs.Empty });
+                // A run that throws leaves the next tick free to run.
+                MethodInfo onTick = typeof(System.Windows.Forms.Timer).GetMethod("OnTick", BindingFlags.NonPublic | BindingFlags.Instance);
+                Assert.IsType<FormatException>(Assert.Throws<TargetInvocationException>(() => onTick.Invoke(timer, new object[] { EventArgs.Empty })).InnerException);
+                WriteArchivesAndInput();
+                onTick.Invoke(timer, new object[] { EventArgs.Empty });
                 Assert.Equal("101", File.ReadAllText(Destination(101)));
                 Assert.True(File.Exists("output/output.xls"));
                 PumpUntil(() => server.Count == 1);
@@ -118,17 +126,26 @@ namespace PrilaLia.Tests
         }
 
         [Fact]
-        public void AnInputWithNoDATA1ColumnIsNeitherExportedNorMailed()
+        public void AManualeRunThatFailsIsLoggedAndNeitherExportedNorMailed()
         {
-            WriteArchivesAndInput("DATA");
             using (MailServer server = new MailServer())
-            using (Form1 form = new Form1())
+            using (Form1 form = StartProgram())
             {
+                // No input workbook yet.
                 RunManuale(form);
+                Assert.Contains(" 1 Excel file not exported", Log);
+                File.Delete("PrilaLia.log");
+
+                WriteArchivesAndInput("DATA");
+                RunManuale(form);
+                Assert.Contains(" 1 Excel file not exported", Log);
+
+                WriteArchivesAndInput(date: "no date");
+                RunManuale(form);
+                Assert.Contains(" 0 " + Assert.Throws<FormatException>(() => DateTime.Parse("no date")).Message, Log);
 
                 Assert.False(Directory.Exists("output"));
                 Assert.Equal(0, server.Count);
-                Assert.Contains(" 1 Excel file not exported", Log);
             }
         }
 
@@ -137,7 +154,7 @@ namespace PrilaLia.Tests
         {
             WriteArchivesAndInput();
             using (MailServer server = new MailServer())
-            using (Form1 form = new Form1())
+            using (Form1 form = StartProgram())
             {
                 Save(OpenConfigurazione(form), "SSL", "Y");
                 try

@@ -79,6 +79,14 @@ namespace PrilaLia.Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
+        /// <summary>The program's form, shown as Application.Run shows it, so that it has its handle.</summary>
+        protected static Form1 StartProgram()
+        {
+            Form1 form = new Form1();
+            form.Show();
+            return form;
+        }
+
         /// <summary>The tray menu's item at that path of captions, as the user reaches it.</summary>
         protected static ToolStripMenuItem MenuItem(Form1 form, params string[] captions)
         {

@@ -234,11 +234,13 @@ namespace PrilaLia.Utils
 
         /// <summary>
         /// Row 1 of the array supplies the column names, which must be distinct and non-null. The
-        /// header row is also added as the first data row.
+        /// header row is also added as the first data row. A failed read (null) gives an empty table.
         /// </summary>
         private static DataTable ArrayToDT(object[,] input)
         {
             DataTable tmpRes = new DataTable();
+            if (input == null)
+                return tmpRes;
 
             #region Build DataTable
 
@@ -300,6 +302,7 @@ namespace PrilaLia.Utils
                 Process process = Process.GetProcessById(id);
 
                 process.Kill();
+                process.Dispose();
                 xlApp = null;
             }
         }

@@ -51,12 +51,12 @@ namespace PrilaLia.Utils
         public static void FullDirList(DirectoryInfo dir, string searchPattern)
         {
 
-            // GetFiles returns all results at once, so one inaccessible subfolder makes the whole
-            // call add nothing to files.
+            // Each folder is read on its own, so an inaccessible subfolder is skipped and the rest
+            // of the tree is still added to files.
             try
             {
                 // Ricerca ricorsiva classica:
-                FileInfo[] filesDir = dir.GetFiles(searchPattern, SearchOption.AllDirectories);
+                FileInfo[] filesDir = dir.GetFiles(searchPattern, SearchOption.TopDirectoryOnly);
 
                 for (int i = 0; i < filesDir.Length; i++)
                 {
@@ -64,10 +64,13 @@ namespace PrilaLia.Utils
 
                     files.Add(file);
                 }
+                foreach (DirectoryInfo subDir in dir.GetDirectories())
+                    FullDirList(subDir, searchPattern);
             }
             catch
             {
                 Console.WriteLine("Directory {0}  \n could not be accessed!!!!", dir.FullName);
+                Logger.Log("Directory " + dir.FullName + " could not be accessed", LogType.File);
                 return;  // If we get an exception, we go to the next one...
             }
         }
@@ -302,7 +305,7 @@ namespace PrilaLia.Utils
             // The month is taken from en-US and then translated, so the result does not depend on
             // the machine culture.
             CultureInfo provider = new CultureInfo("en-US");
-            string meseAnno = provider.DateTimeFormat.GetMonthName(data.Month).ToUpper();
+            string meseAnno = provider.DateTimeFormat.GetMonthName(data.Month).ToUpper(provider);
             meseAnno = enCultureToItalian(meseAnno);
             string giorno = data.Day.ToString();
             string anno = data.Year.ToString();
