@@ -11,8 +11,7 @@ namespace PrilaLia.Tests
         [Fact]
         public void StartsToItsTrayIconWithItsMenuAndExitClosesIt()
         {
-            Form1 form = new Form1();
-            form.Show();
+            Form1 form = StartProgram();
 
             NotifyIcon icon = Field<NotifyIcon>(form, "notifyIcon1");
             Assert.True(icon.Visible);
