@@ -19,8 +19,8 @@ namespace PrilaLia
     {
         private System.Windows.Forms.NotifyIcon notifyIcon1;
         private System.Windows.Forms.ContextMenuStrip contextMenuStrip1;
+        private System.Windows.Forms.ToolStripMenuItem configurazioneToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem startToolStripMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem startToolStripMenuItem1;
         private System.Windows.Forms.ToolStripMenuItem manualeToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem pianificataToolStripMenuItem;
@@ -49,8 +49,8 @@ namespace PrilaLia
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Form1));
             this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
             this.contextMenuStrip1 = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.configurazioneToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.startToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.startToolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
             this.manualeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.pianificataToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -72,27 +72,27 @@ namespace PrilaLia
             // contextMenuStrip1
             // 
             this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.configurazioneToolStripMenuItem,
             this.startToolStripMenuItem,
-            this.startToolStripMenuItem1,
             this.exitToolStripMenuItem});
             this.contextMenuStrip1.Name = "contextMenuStrip1";
             this.contextMenuStrip1.Size = new System.Drawing.Size(158, 70);
             // 
+            // configurazioneToolStripMenuItem
+            // 
+            this.configurazioneToolStripMenuItem.Name = "configurazioneToolStripMenuItem";
+            this.configurazioneToolStripMenuItem.Size = new System.Drawing.Size(157, 22);
+            this.configurazioneToolStripMenuItem.Text = "Configurazione";
+            this.configurazioneToolStripMenuItem.Click += new System.EventHandler(this.configurazioneToolStripMenuItem_Click);
+            // 
             // startToolStripMenuItem
             // 
-            this.startToolStripMenuItem.Name = "startToolStripMenuItem";
-            this.startToolStripMenuItem.Size = new System.Drawing.Size(157, 22);
-            this.startToolStripMenuItem.Text = "Configurazione";
-            this.startToolStripMenuItem.Click += new System.EventHandler(this.startToolStripMenuItem_Click);
-            // 
-            // startToolStripMenuItem1
-            // 
-            this.startToolStripMenuItem1.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.startToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.manualeToolStripMenuItem,
             this.pianificataToolStripMenuItem});
-            this.startToolStripMenuItem1.Name = "startToolStripMenuItem1";
-            this.startToolStripMenuItem1.Size = new System.Drawing.Size(157, 22);
-            this.startToolStripMenuItem1.Text = "Start";
+            this.startToolStripMenuItem.Name = "startToolStripMenuItem";
+            this.startToolStripMenuItem.Size = new System.Drawing.Size(157, 22);
+            this.startToolStripMenuItem.Text = "Start";
             // 
             // manualeToolStripMenuItem
             // 
@@ -106,7 +106,7 @@ namespace PrilaLia
             this.pianificataToolStripMenuItem.Name = "pianificataToolStripMenuItem";
             this.pianificataToolStripMenuItem.Size = new System.Drawing.Size(161, 22);
             this.pianificataToolStripMenuItem.Text = "Pianificata Start";
-            this.pianificataToolStripMenuItem.Click += new System.EventHandler(this.pianificataToolStripMenuItem_Click_1);
+            this.pianificataToolStripMenuItem.Click += new System.EventHandler(this.pianificataToolStripMenuItem_Click);
             // 
             // exitToolStripMenuItem
             // 
@@ -181,7 +181,7 @@ namespace PrilaLia
             this.Hide();
         }
 
-        private void startToolStripMenuItem_Click(object sender, EventArgs e)
+        private void configurazioneToolStripMenuItem_Click(object sender, EventArgs e)
         {
             Configurazione conf = new Configurazione();
             conf.Show();
@@ -255,7 +255,7 @@ namespace PrilaLia
             notifyIcon1.ShowBalloonTip(3000, "Selnevel automation", e.Error == null ? "Exporting done" : "Exporting failed", ToolTipIcon.None);
         }
 
-        private void pianificataToolStripMenuItem_Click_1(object sender, EventArgs e)
+        private void pianificataToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // The item's text holds the schedule state; it must contain "start" for the next click
             // to start the timer.
@@ -281,11 +281,11 @@ namespace PrilaLia
 
         private void button1_Click(object sender, EventArgs e)
         {
-            string fInRouteTest = @"C:\Users\Operator\Desktop\operator.workspace\PrilaLiaDone\PrilaLia\";
-            string inExcTest = @"input.xls";
+            string inputFilePathTest = @"C:\Users\Operator\Desktop\operator.workspace\PrilaLiaDone\PrilaLia\";
+            string inputFileNameTest = @"input.xls";
 
             Automation au = new Automation();
-            if (au.Start(ExcelUtils.DTReader(fInRouteTest, inExcTest)) == ("OK"))
+            if (au.Start(ExcelUtils.DTReader(inputFilePathTest, inputFileNameTest)) == ("OK"))
             {
 
             }
@@ -316,8 +316,8 @@ namespace PrilaLia
 
         private void WrappedAutomation()
         {
-            string fInRoute = ConfigurationManager.AppSettings["InputFilePath"];
-            string inExc = ConfigurationManager.AppSettings["InputFileName"];
+            string inputFilePath = ConfigurationManager.AppSettings["InputFilePath"];
+            string inputFileName = ConfigurationManager.AppSettings["InputFileName"];
 
             this.Invoke((MethodInvoker)delegate
             {
@@ -330,7 +330,7 @@ namespace PrilaLia
             Automation automation = new Automation();
 
             //Do lazy fast export
-            if (automation.Start(ExcelUtils.DTReader(fInRoute, inExc)) == ("OK"))
+            if (automation.Start(ExcelUtils.DTReader(inputFilePath, inputFileName)) == ("OK"))
             {
                 //Sendemail
                 MailUtils.SendMail(ConfigurationManager.AppSettings["Sender"],
