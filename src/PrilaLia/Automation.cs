@@ -26,85 +26,84 @@ namespace PrilaLia
         string outputFile = ConfigurationManager.AppSettings["OutputFilename"];
         public string Start(System.Data.DataTable dt)
         {
-            DataColumn column = new DataColumn("Status");
-            DataColumn column1 = new DataColumn("Path");
-            DataColumn column2 = new DataColumn("SourcePath");
+            DataColumn statusColumn = new DataColumn("Status");
+            DataColumn pathColumn = new DataColumn("Path");
+            DataColumn sourcePathColumn = new DataColumn("SourcePath");
             // Added in this order, the new columns follow the input's own columns as Path, Status,
             // SourcePath.
-            dt.Columns.Add(column1);
-            dt.Columns.Add(column);
-            dt.Columns.Add(column2);
+            dt.Columns.Add(pathColumn);
+            dt.Columns.Add(statusColumn);
+            dt.Columns.Add(sourcePathColumn);
             // Without a DATA1 column nothing is looked up or exported, though the three columns
             // have already been added to the table.
-            DataColumn get_date = dt.Columns["DATA1"];
-            IEnumerable<FileInfo> directory = null;
+            DataColumn dateColumn = dt.Columns["DATA1"];
             Dictionary<int, List<FileInfo>> directoryDictionary = null;
-            bool Flag = false;
+            bool copied = false;
             // The second archive is scanned once here and reused for every row, not walked again
             // per record.
             directoryDictionary = BuildDictionary(this.searchPath2);
 
-            if (get_date != null)
+            if (dateColumn != null)
             {
                 foreach (DataRow row in dt.Rows)
                 {
                     int index = dt.Rows.IndexOf(row);
-                    Flag = false;
+                    copied = false;
                     // The first row holds the captions, so it gets labels instead of a lookup.
                     if (index == 0)
                     {
-                        row[column] = "Operation Status";
-                        row[column2] = "Path of Source";
-                        row[column1] = "Path of Destination";
+                        row[statusColumn] = "Operation Status";
+                        row[sourcePathColumn] = "Path of Source";
+                        row[pathColumn] = "Path of Destination";
                         //Setting operation status at header
                     }
                     else
                     {
                         // Three candidate folders under the first root are tried in this order;
                         // the first existing file is copied and continue skips the rest.
-                        string line = this.LookUpFilePath(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
-                        string pinpoint = this.LookUpFilePath1(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
-                        string inClienti = this.LookUpFilePath2(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        string dotPath = this.LookUpFilePath(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        string underscorePath = this.LookUpUnderscoreFilePath(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
+                        string eniPath = this.LookUpEniFilePath(row["DATA1"].ToString(), row["COD_VEL"].ToString(), this.searchPath1);
                         // An empty path means the date or code was empty, and File.Exists is not
                         // reached.
-                        if (!(line == "") && File.Exists(line))
+                        if (!(dotPath == "") && File.Exists(dotPath))
                         {
-                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            string destinationPath = this.BuildDestinationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
                             if (!(destinationPath == ""))
                             {
-                                FileUtils.CopyRenamed(line, destinationPath);
-                                row[column] = "ok";
-                                Flag = true;
-                                row[column1] = destinationPath;
-                                row[column2] = line;
+                                FileUtils.CopyRenamed(dotPath, destinationPath);
+                                row[statusColumn] = "ok";
+                                copied = true;
+                                row[pathColumn] = destinationPath;
+                                row[sourcePathColumn] = dotPath;
                                 continue;
                             }
                         }
 
-                        if (!(pinpoint == "") && File.Exists(pinpoint))
+                        if (!(underscorePath == "") && File.Exists(underscorePath))
                         {
-                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            string destinationPath = this.BuildDestinationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
                             if (!(destinationPath == ""))
                             {
-                                FileUtils.CopyRenamed(pinpoint, destinationPath);
-                                row[column] = "ok";
-                                Flag = true;
-                                row[column1] = destinationPath;
-                                row[column2] = pinpoint;
+                                FileUtils.CopyRenamed(underscorePath, destinationPath);
+                                row[statusColumn] = "ok";
+                                copied = true;
+                                row[pathColumn] = destinationPath;
+                                row[sourcePathColumn] = underscorePath;
                                 continue;
                             }
                         }
 
-                        if (!(inClienti == "") && File.Exists(inClienti))
+                        if (!(eniPath == "") && File.Exists(eniPath))
                         {
-                            string destinationPath = this.BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                            string destinationPath = this.BuildDestinationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
                             if (!(destinationPath == ""))
                             {
-                                FileUtils.CopyRenamed(inClienti, destinationPath);
-                                row[column] = "ok";
-                                Flag = true;
-                                row[column1] = destinationPath;
-                                row[column2] = inClienti;
+                                FileUtils.CopyRenamed(eniPath, destinationPath);
+                                row[statusColumn] = "ok";
+                                copied = true;
+                                row[pathColumn] = destinationPath;
+                                row[sourcePathColumn] = eniPath;
                                 continue;
                             }
                         }
@@ -126,14 +125,14 @@ namespace PrilaLia
 
                                         if (CheckDebt(item, row["COD_VEL"].ToString(), row["DATA1"].ToString()))
                                         {
-                                            string destinationPath = BuildDestionationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
+                                            string destinationPath = BuildDestinationPath(outputFilePath, row["DATA1"].ToString(), row["CONTRATTO"].ToString(), row["COD_VEL"].ToString());
                                             if (!(destinationPath == ""))
                                             {
                                                 FileUtils.CopyRenamed(item.Directory.FullName + Path.DirectorySeparatorChar + item.Name, destinationPath);
-                                                row[column] = "ok";
-                                                Flag = true;
-                                                row[column1] = destinationPath;
-                                                row[column2] = item.Directory.FullName + Path.DirectorySeparatorChar + item.Name;
+                                                row[statusColumn] = "ok";
+                                                copied = true;
+                                                row[pathColumn] = destinationPath;
+                                                row[sourcePathColumn] = item.Directory.FullName + Path.DirectorySeparatorChar + item.Name;
                                             }
                                         }
 
@@ -145,20 +144,17 @@ namespace PrilaLia
 
                                     Logger.Log(e.Message + " " + debt.Directory.Name, LogType.File);
                                 }
-                                finally
-                                {
-                                }
                             }
                         }
 
 
-                        // Flag stays false when no route made a copy.
-                        if (!Flag)
+                        // copied stays false when no route made a copy.
+                        if (!copied)
                         {
-                            row[column] = "not Ok";
+                            row[statusColumn] = "not Ok";
                             // The status and destination columns get the failure text; the source
                             // column is left empty.
-                            row[column1] = "File non trovato";
+                            row[pathColumn] = "File non trovato";
                         }
                     }
                 }
@@ -191,7 +187,6 @@ namespace PrilaLia
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
                 string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
-                string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
                 FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
@@ -201,7 +196,7 @@ namespace PrilaLia
         /// <summary>
         /// Same layout with underscores, so the day folder for 5 March 2021 is "05_03_2021 ".
         /// </summary>
-        public string LookUpFilePath1(string extractedDate, string codClient, string rootDir)
+        public string LookUpUnderscoreFilePath(string extractedDate, string codClient, string rootDir)
         {
             string FName = "";
             DateTime specificDate = DateTime.MinValue;
@@ -212,7 +207,6 @@ namespace PrilaLia
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
                 string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
-                string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'_'MM'_'yyyy ");
                 FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
@@ -222,7 +216,7 @@ namespace PrilaLia
         /// <summary>
         /// Same layout with "ENI " before the day folder, as in "ENI 05.03.2021 ".
         /// </summary>
-        public string LookUpFilePath2(string extractedDate, string codClient, string rootDir)
+        public string LookUpEniFilePath(string extractedDate, string codClient, string rootDir)
         {
             string FName = "";
             DateTime specificDate = DateTime.MinValue;
@@ -233,7 +227,6 @@ namespace PrilaLia
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
                 string month_name = en.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
-                string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
                 FName = FName + rootDir + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + "ENI " + formattedDate + Path.DirectorySeparatorChar + codClient + ".pdf";
@@ -243,7 +236,6 @@ namespace PrilaLia
         public string GetLookUpFilePath(string extractedDate, string codClient, string rootDir)
         {
             string FName = "";
-            string[] FPath = null;
             DateTime specificDate = DateTime.MinValue;
 
             if (extractedDate != "" && codClient != "")
@@ -252,7 +244,6 @@ namespace PrilaLia
                 // Here the month name comes from the current culture, without the Italian
                 // conversion the other lookups use.
                 string month_name = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
-                string day = specificDate.Day.ToString();
                 string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy ");
                 int nFiles = Directory.GetFiles(rootDir, "*", System.IO.SearchOption.AllDirectories).Length;
@@ -268,7 +259,7 @@ namespace PrilaLia
         /// O\2021\&lt;month&gt; 2021\05.03.2021\123\C9.pdf. Returns empty when the date or contract
         /// is empty; an empty code is not checked.
         /// </summary>
-        public string BuildDestionationPath(string destinationPathRoot, string extractedDate, string contratto, string cod_vel)
+        public string BuildDestinationPath(string destinationPathRoot, string extractedDate, string contratto, string cod_vel)
         {
             string gen_path = "";
             if (extractedDate != "" && contratto != "")
@@ -277,7 +268,6 @@ namespace PrilaLia
                 System.Globalization.CultureInfo en = new System.Globalization.CultureInfo("en-US");
                 string month_name = en.DateTimeFormat.GetMonthName(date.Month).ToUpper(en);
                 month_name = FileUtils.enCultureToItalian(month_name);
-                string day = date.Day.ToString();
                 string year = date.Year.ToString();
                 string formattedDate = date.ToString("dd'.'MM'.'yyyy");
                 gen_path = gen_path + destinationPathRoot + year + Path.DirectorySeparatorChar + month_name + " " + year + Path.DirectorySeparatorChar + formattedDate + Path.DirectorySeparatorChar + cod_vel + Path.DirectorySeparatorChar + contratto + ".pdf";
@@ -288,13 +278,9 @@ namespace PrilaLia
         /// Indexes the files under the given root into lists keyed by the int that Start looks up
         /// with ParseCodVel.
         /// </summary>
-        public Dictionary<int, List<FileInfo>> BuildDictionary(string searchPathh)
+        public Dictionary<int, List<FileInfo>> BuildDictionary(string searchPath)
         {
-            string searchPath2 = searchPathh;
-            Dictionary<int, List<FileInfo>> directoryDictionary = new Dictionary<int, List<FileInfo>>();
-
-            directoryDictionary = FileUtils.GetFilesDictionary(FileUtils.BuildFileList(new DirectoryInfo(searchPath2)));
-            return directoryDictionary;
+            return FileUtils.GetFilesDictionary(FileUtils.BuildFileList(new DirectoryInfo(searchPath)));
         }
         /// <summary>
         /// A file matches when its folder parses to the row's code and that folder's parent is
@@ -305,7 +291,7 @@ namespace PrilaLia
         {
 
             if (FileUtils.ParseCodVel(debt.Directory.Name).ToString() == cod_vel.TrimStart('0'))
-                if (debt.Directory.Parent.Name.ToString() == FolderDateFormat(data))
+                if (debt.Directory.Parent.Name == FolderDateFormat(data))
                     return true;
 
 
@@ -320,9 +306,6 @@ namespace PrilaLia
             if (input_file_date != "")
             {
                 specificDate = DateTime.Parse(input_file_date);
-                string month_name = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(specificDate.Month).ToUpper();
-                string day = specificDate.Day.ToString();
-                string year = specificDate.Year.ToString();
                 string formattedDate = specificDate.ToString("dd'.'MM'.'yyyy");
 
                 return formattedDate;
