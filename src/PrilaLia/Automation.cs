@@ -23,7 +23,7 @@ namespace PrilaLia
         string searchPath1 = ConfigurationManager.AppSettings["FirstSearchPath"];
         string searchPath2 = ConfigurationManager.AppSettings["SecondSearchPath"];
         string outputFilePath = ConfigurationManager.AppSettings["OutputFilePath"];
-        string outputFile = ConfigurationManager.AppSettings["OutputFilename"];
+        string outputFile = ConfigurationManager.AppSettings["OutputFileName"];
         public string Start(System.Data.DataTable dt)
         {
             DataColumn statusColumn = new DataColumn("Status");

@@ -61,12 +61,12 @@ namespace PrilaLia
 
         public static string GetOutputFilePath()
         {
-            return ConfigurationManager.AppSettings["OutPutFilePath"].ToString();
+            return ConfigurationManager.AppSettings["OutputFilePath"].ToString();
         }
 
         public static string GetOutputFileName()
         {
-            return ConfigurationManager.AppSettings["OutPutFileName"].ToString();
+            return ConfigurationManager.AppSettings["OutputFileName"].ToString();
         }
 
         public static string GetFirstSearchPath()
@@ -101,7 +101,7 @@ namespace PrilaLia
 
         public static string GetSMTPServer()
 		{
-            return ConfigurationManager.AppSettings["SMTP_SERVER"].ToString();
+            return ConfigurationManager.AppSettings["SMTP_Server"].ToString();
 		}
 
         public static string GetStatusEmail()
