@@ -35,13 +35,10 @@ namespace PrilaLia.Utils
         /// </summary>
         public static void CopyRenamed(string oldFilename, string newFilename)
         {
-            FileInfo oldFilen = new FileInfo(oldFilename);
-
-            FileInfo newFilen = new FileInfo(newFilename);
-            if (!newFilen.Exists)// Patch documento non esistente
+            FileInfo newFile = new FileInfo(newFilename);
+            if (!newFile.Exists)// Patch documento non esistente
             {
-                FileInfo f = new FileInfo(newFilename);
-                f.Directory.Create();
+                newFile.Directory.Create();
                 File.Copy(oldFilename, newFilename);
             }
         }
@@ -146,7 +143,6 @@ namespace PrilaLia.Utils
                 // The month name follows the machine culture, so folder names depend on the
                 // Windows locale.
                 string meseAnno = CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(data.Month).ToUpper();
-                string giorno = data.Day.ToString();
                 string anno = data.Year.ToString();
                 // The format ends with a space, so the day folder name has a trailing space.
                 string dataFormattata = data.ToString("dd'.'MM'.'yyyy ");
@@ -204,9 +200,7 @@ namespace PrilaLia.Utils
                 }
                 else
                 {
-                    List<FileInfo> currentDictionaryValue = dictionary[dictionaryKey];
-                    currentDictionaryValue.Add(element);
-                    dictionary[dictionaryKey] = currentDictionaryValue;
+                    dictionary[dictionaryKey].Add(element);
                 }
 
             }
@@ -241,8 +235,8 @@ namespace PrilaLia.Utils
             }
 
             // Stringing operation to get ClientCode
-            char[] rubbish = fileDirectoryName.Where(c => Char.IsDigit(c)).ToArray();
-            fileDirectoryName = new string(rubbish);
+            char[] digits = fileDirectoryName.Where(c => Char.IsDigit(c)).ToArray();
+            fileDirectoryName = new string(digits);
 
             // Try and catch that handles the parsing
             try
@@ -272,8 +266,8 @@ namespace PrilaLia.Utils
 
             Int32 resClvCode = 0;
             // Stringing operation to get ClientCode
-            char[] rubbish = fileDirectoryName.Where(c => Char.IsDigit(c)).ToArray();
-            fileDirectoryName = new string(rubbish);
+            char[] digits = fileDirectoryName.Where(c => Char.IsDigit(c)).ToArray();
+            fileDirectoryName = new string(digits);
 
             // Try and catch that handles the parsing
             try
@@ -331,8 +325,7 @@ namespace PrilaLia.Utils
             {"NOVEMBER"  , "novembre"},
             {"DECEMBER" , "dicembre"},
             };
-            string value = pickList[monthName];
-                return value;
+            return pickList[monthName];
         }
     }
 }
