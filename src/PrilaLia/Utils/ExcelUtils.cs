@@ -169,8 +169,6 @@ namespace PrilaLia.Utils
 
         public static object[,] Reader(string path, string filename)
         {
-            string fullPath = path;
-            string fileName = filename;
             object[,] arrOutPut = null;
             Excel.Application xlApp = null;
             Excel.Workbook xlWorkbook = null;
@@ -180,7 +178,7 @@ namespace PrilaLia.Utils
             try
             {
                 xlApp = new Excel.ApplicationClass();
-                xlWorkbook = xlApp.Workbooks.Open(fullPath + fileName,
+                xlWorkbook = xlApp.Workbooks.Open(path + filename,
                     Missing.Value,
                     Missing.Value,
                     Missing.Value,
@@ -227,9 +225,7 @@ namespace PrilaLia.Utils
 
         public static DataTable DTReader(string path, string fileName)
         {
-            DataTable res = ArrayToDT(Reader(path, fileName));
-
-            return res;
+            return ArrayToDT(Reader(path, fileName));
         }
 
         /// <summary>
@@ -303,7 +299,6 @@ namespace PrilaLia.Utils
 
                 process.Kill();
                 process.Dispose();
-                xlApp = null;
             }
         }
     }
